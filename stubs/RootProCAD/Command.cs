@@ -232,7 +232,7 @@ namespace RootPro.RootProCAD.Command
             ListParameterItem item = (ListParameterItem)GetParameterItemByID(id);
             if (item.SelectedIndex == index) return CommandState.None;
             item.SelectedIndex = index;
-            return Enter(id);
+            return Enter(item);
         }
 
         // 図形の種類がフィルタに合わなければ指示できない
@@ -242,35 +242,39 @@ namespace RootPro.RootProCAD.Command
             if ((item.ShapeTypeFilter & shape.TypeFilter) == 0) return CommandState.Failed;
             item.Shape.Shape = shape;
             item.PickPoint = pickPoint;
-            return Enter(id);
+            return Enter(item);
         }
 
         public CommandState EnterPoint(int id, Point2d point)
         {
-            ((PointParameterItem)GetParameterItemByID(id)).Point = point;
-            return Enter(id);
+            PointParameterItem item = (PointParameterItem)GetParameterItemByID(id);
+            item.Point = point;
+            return Enter(item);
         }
 
         public CommandState EnterInteger(int id, int value)
         {
-            ((IntegerParameterItem)GetParameterItemByID(id)).Value = value;
-            return Enter(id);
+            IntegerParameterItem item = (IntegerParameterItem)GetParameterItemByID(id);
+            item.Value = value;
+            return Enter(item);
         }
 
         // グループを入力中にし、変更を通知する。Failed はその入力を、Restart はリスト以外の入力を空にする
-        private CommandState Enter(int id)
+        private CommandState Enter(CommandParameterItem item)
         {
-            CommandParameterItem item = GetParameterItemByID(id);
             currentParameterGroupIndex = ParameterGroups.FindIndex(g => g.Items.Contains(item));
             ParameterGroups[currentParameterGroupIndex].CurrentItem = item;
-            CommandParameterChangedEventArgs e = new CommandParameterChangedEventArgs(id);
+            CommandParameterChangedEventArgs e = new CommandParameterChangedEventArgs(item.ID);
             ParameterChanged?.Invoke(this, e);
             if (e.CommandState == CommandState.Failed) item.SetEmpty();
             if (e.CommandState == CommandState.Restart)
             {
                 foreach (CommandParameterGroup group in ParameterGroups)
                 {
-                    group.Items.FindAll(i => !(i is ListParameterItem)).ForEach(i => i.SetEmpty());
+                    foreach (CommandParameterItem other in group.Items)
+                    {
+                        if (!(other is ListParameterItem)) other.SetEmpty();
+                    }
                 }
             }
             return e.CommandState;
