@@ -87,7 +87,7 @@ namespace RCAddInEditPolylineCS
                     lineShapeParam.Description = "線または連続線を指定します。";
 
                     // グループを追加する
-                    CommandParameterGroup addPointGroup = command.ParameterGroups.Add(ParameterItemType.ListParameter, 2, "追加位置");
+                    command.ParameterGroups.Add(ParameterItemType.ListParameter, 2, "追加位置");
 
                     ListParameterItem addPosParam = (ListParameterItem)command.GetParameterItemByID(2);
                     addPosParam.Description = "追加する位置を指定します。";

@@ -52,7 +52,6 @@ namespace RCAddInEditPolylineCS
 
             // パラメータ変更処理開始
             Command command = (Command)sender;
-            int parameterID = e.ParameterID;
 
             bool chkParam = false;
             try
@@ -99,7 +98,6 @@ namespace RCAddInEditPolylineCS
         // 頂点編集
         private bool checkParam(Command command, CommandParameterChangedEventArgs e)
         {
-            bool checkParam = true;
             int retval;
 
             int parameterID = e.ParameterID;
@@ -487,7 +485,7 @@ namespace RCAddInEditPolylineCS
 
             }
 
-            return checkParam;
+            return true;
         }
 
         // 頂点編集
