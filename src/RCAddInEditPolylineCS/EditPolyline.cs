@@ -68,7 +68,7 @@ namespace RCAddInEditPolylineCS
             editTypeParam.Items = editTypeItems;
            
             AddParametersSub(command, etype);
-            editTypeParam.SelectedIndex = 0;
+            editTypeParam.SelectedIndex = (int)EditType.EditTypeAdd;
         }
 
         // 編集タイプの追加、削除に応じたパラメータ
@@ -95,7 +95,7 @@ namespace RCAddInEditPolylineCS
                     addPosParam.Items = addPosItemsParam;
 
                     AddParametersAddSub(command, AddType.AddTypeMiddle);
-                    addPosParam.SelectedIndex = 1;
+                    addPosParam.SelectedIndex = (int)AddType.AddTypeMiddle;
 
                     break;
 

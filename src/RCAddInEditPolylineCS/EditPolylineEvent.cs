@@ -191,7 +191,7 @@ namespace RCAddInEditPolylineCS
                     Shape shp = lineShapeParam.Shape.Shape;
 
                     // 図形選択してる始点の場合  
-                    if (parameterID == 1 && addPosParam.SelectedIndex == 1 && vertexNumberParam.IsEmpty)
+                    if (parameterID == 1 && addPosParam.SelectedIndex == (int)AddType.AddTypeMiddle && vertexNumberParam.IsEmpty)
                     {
                         // 線の場合
                         if (shp is LineShape)
@@ -280,7 +280,7 @@ namespace RCAddInEditPolylineCS
                     }
 
                     // 図形・座標のいずれかが未入力なら終了
-                    if (!((!lineShapeParam.IsEmpty && !point2dParam.IsEmpty) && (addPosParam.SelectedIndex != 1 || (addPosParam.SelectedIndex == 1 && !vertexNumberParam.IsEmpty))))
+                    if (!((!lineShapeParam.IsEmpty && !point2dParam.IsEmpty) && (addPosParam.SelectedIndex != (int)AddType.AddTypeMiddle || (addPosParam.SelectedIndex == (int)AddType.AddTypeMiddle && !vertexNumberParam.IsEmpty))))
                         return false;
 
                     // 線上に点がない
