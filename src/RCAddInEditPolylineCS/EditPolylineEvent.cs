@@ -552,35 +552,35 @@ namespace RCAddInEditPolylineCS
 
                     else
                     {
-                        int pointCount = 0;
+                        int insertIndex = 0;
 
                         // 追加位置を決定する
                         switch (addPosParam.SelectedIndex)
                         {
                             case (int)AddType.AddTypeStart:
-                                pointCount = 0;
+                                insertIndex = 0;
                                 break;
 
                             case (int)AddType.AddTypeMiddle:
                                 if (((PolylineShape)addShape).PointCount <= vertexNumberParam.Value)
                                 {
-                                    pointCount = ((PolylineShape)addShape).PointCount - 1;
+                                    insertIndex = ((PolylineShape)addShape).PointCount - 1;
                                 }
                                 else
                                 {
-                                    pointCount = vertexNumberParam.Value;
+                                    insertIndex = vertexNumberParam.Value;
                                 }
 
                                 break;
 
                             case (int)AddType.AddTypeEnd:
                             default:
-                                pointCount = ((PolylineShape)addShape).PointCount;
+                                insertIndex = ((PolylineShape)addShape).PointCount;
                                 break;
 
                         }
 
-                        ((PolylineShape)addShape).InsertPoint(pointCount, point2dParam.Point);
+                        ((PolylineShape)addShape).InsertPoint(insertIndex, point2dParam.Point);
 
                     }
                     break; // 追加 
@@ -589,7 +589,7 @@ namespace RCAddInEditPolylineCS
                 default:
                     // 削除
                     PolylineShape dPLShape = (PolylineShape)deleteLineShapeParam.Shape.Shape;
-                    int deletePointCount = 0;
+                    int deleteIndex = 0;
 
                     if (!deletePointParam.IsEmpty)
                     {
@@ -597,7 +597,7 @@ namespace RCAddInEditPolylineCS
                         {
                             if (dPLShape.Points[i].Equals(deletePointParam.Point))
                             {
-                                deletePointCount = i;
+                                deleteIndex = i;
                                 break;
                             }
                         }
@@ -605,13 +605,13 @@ namespace RCAddInEditPolylineCS
                     else
                     {
                         if (dPLShape.PointCount <= deleteVertexNumberParam.Value)
-                            deletePointCount = dPLShape.PointCount - 1;
+                            deleteIndex = dPLShape.PointCount - 1;
                         else
-                            deletePointCount = deleteVertexNumberParam.Value;
+                            deleteIndex = deleteVertexNumberParam.Value;
 
                     }
 
-                    dPLShape.RemovePoint(deletePointCount);
+                    dPLShape.RemovePoint(deleteIndex);
                     break;
 
 
