@@ -372,7 +372,7 @@ namespace RCAddInEditPolylineCS
 
                             while (checkShape != null)
                             {
-                                if( ((PolylineShape)checkShape).IsPointOnShape(deletePointParam.Point))
+                                if( checkShape.IsPointOnShape(deletePointParam.Point))
                                 {
                                     for (int i = 0; i < ((PolylineShape)checkShape).PointCount; i++)
                                     {
